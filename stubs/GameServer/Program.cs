@@ -1,0 +1,93 @@
+// Stand-in for the multiplayer game server: speaks the game's ServerTest protocol over UDP on this
+// machine's loopback address. Usage: GameServer [port] (32123 if left out).
+// It answers CONNECTION with the client's id and the endpoint to use, keeps every client's unit (from
+// its first report alive) and
+// a few resources it places, keeps each unit's newest info by eventCount, answers each MESSAGE with
+// all units, and forgets a unit at hp 0 once it has sent it.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using ServerTest;
+using ServerTest.Messages;
+
+public class GameServer
+{
+    readonly UdpClient socket;
+    readonly Dictionary<IPEndPoint, int> clients = new Dictionary<IPEndPoint, int>();
+    readonly Dictionary<int, GameUnitInfo> units = new Dictionary<int, GameUnitInfo>();
+    readonly HashSet<int> joined = new HashSet<int>();
+
+    public int Port => ((IPEndPoint)socket.Client.LocalEndPoint).Port;
+
+    public GameServer(int port, int resourceKinds = 3)
+    {
+        socket = new UdpClient(new IPEndPoint(IPAddress.Loopback, port));
+        var random = new Random();
+        for (int i = 0; i < 6; i++)
+        {
+            var resource = new GameUnitInfo { id = 1000 + i, name = "Resource", type = 0, body = (short)(i % resourceKinds), hp = 20 + random.Next(40) };
+            (resource.posX, resource.posY) = (random.Next(-12, 13), random.Next(-12, 13));
+            units[resource.id] = resource;
+        }
+    }
+
+    public static void Main(string[] args)
+    {
+        var server = new GameServer(args.Length > 0 ? int.Parse(args[0]) : 32123);
+        Console.WriteLine($"game server on 127.0.0.1:{server.Port}");
+        server.Run();
+    }
+
+    /// <summary>Serves until Stop closes the socket.</summary>
+    public void Run()
+    {
+        while (true)
+        {
+            IPEndPoint from = null;
+            byte[] data;
+            try
+            {
+                data = socket.Receive(ref from);
+            }
+            catch (SocketException)
+            {
+                continue;
+            }
+            catch (ObjectDisposedException)
+            {
+                return;
+            }
+            Handle(new GameMessage(data), from);
+        }
+    }
+
+    public void Stop() => socket.Close();
+
+    void Handle(GameMessage message, IPEndPoint from)
+    {
+        if (message.Type == MsgType.CONNECTION)
+        {
+            if (!clients.TryGetValue(from, out int id)) id = clients[from] = clients.Count + 1;
+            Reply(MsgType.CONNECTION, from, new ConnectionInfo(id, Port, IPAddress.Loopback));
+            return;
+        }
+        foreach (GameUnitInfo unit in message.unitInfo)
+        {
+            // A client's unit joins with its first report alive; until then its client has not read its hp.
+            bool joins = clients.TryGetValue(from, out int id) && unit.id == id && unit.hp > 0 && joined.Add(id);
+            if (joins || units.TryGetValue(unit.id, out GameUnitInfo known) && unit.eventCount >= known.eventCount)
+                units[unit.id] = unit;
+        }
+        if (message.Type == MsgType.MESSAGE) Reply(MsgType.MESSAGE, from, null);
+    }
+
+    void Reply(MsgType type, IPEndPoint to, ConnectionInfo connection)
+    {
+        var all = units.Values.ToList();
+        byte[] data = new GameMessage(type, all, connection).GetBytes();
+        socket.Send(data, data.Length, to);
+        foreach (GameUnitInfo dead in all.Where(u => u.hp <= 0)) units.Remove(dead.id);
+    }
+}
