@@ -350,12 +350,12 @@ namespace UnityEngine
         internal static void Advance(Coroutine c)
         {
             c.frame = frameCount;
+            if (!coroutines.Contains(c)) coroutines.Add(c);
             bool more;
             try { more = c.routine.MoveNext(); }
             catch (Exception e) { Debug.LogError($"{e.GetType().Name} in coroutine of {c.owner.GetType().Name}: {e.Message}\n{e.StackTrace}"); more = false; }
             if (!more) { coroutines.Remove(c); return; }
             c.wakeAt = c.routine.Current is WaitForSeconds w ? Time.time + w.seconds : 0;
-            if (!coroutines.Contains(c)) coroutines.Add(c);
         }
 
         internal static IEnumerable<GameObject> Subtree(GameObject g) =>
