@@ -226,8 +226,8 @@ public class GameTests
         Assert.Null(Play.Find("PickUp"));
         Assert.Equal(15, player._corruption);
         Assert.Equal(95, player._hp);
-        Play.Load("Game");
-        Play.Find("Player").transform.position = new Vector3(-20, 20);
+        LoadQuietGame();
+        player.transform.position = new Vector3(-20, 20);
         Play.Frames(990);
         Assert.NotNull(Play.Find("PickUp"));
         Play.Frames(20);

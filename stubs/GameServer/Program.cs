@@ -28,7 +28,7 @@ public class GameServer
         for (int i = 0; i < 6; i++)
         {
             var resource = new GameUnitInfo { id = 1000 + i, name = "Resource", type = 0, body = (short)(i % resourceKinds), hp = 20 + random.Next(40) };
-            (resource.posX, resource.posY) = (random.Next(-12, 13), random.Next(-12, 13));
+            (resource.posX, resource.posY) = ((float)Math.Cos(i * Math.PI / 3) * 8, (float)Math.Sin(i * Math.PI / 3) * 8);
             units[resource.id] = resource;
         }
     }
@@ -46,20 +46,19 @@ public class GameServer
         while (true)
         {
             IPEndPoint from = null;
-            byte[] data;
             try
             {
-                data = socket.Receive(ref from);
+                byte[] data = socket.Receive(ref from);
+                // Closing the socket wakes a waiting Receive with an empty datagram.
+                if (data.Length > 0) Handle(new GameMessage(data), from);
             }
             catch (SocketException)
             {
-                continue;
             }
             catch (ObjectDisposedException)
             {
                 return;
             }
-            Handle(new GameMessage(data), from);
         }
     }
 
