@@ -8,9 +8,16 @@ public class Destructable : MonoBehaviour {
     public int _corruption;
     public GameObject _effectPrefab;
 
+    /// <summary>
+    /// Removes the object, and a unit's hp bar with it, with the effect when asked.
+    /// </summary>
     public void ToDestroy(bool effect){
         if(effect){
             CreateEffect(1f);
+        }
+        UnitController unit = this as UnitController;
+        if(unit != null && unit._hpBar != null){
+            Destroy(unit._hpBar);
         }
         Destroy(gameObject);
     }

@@ -61,7 +61,7 @@ public class ObjectsAroundPlayer : MonoBehaviour
         {
             if ((container.GetChild(i).position - transform.position).magnitude > removeDistance)
             {
-                Destroy(container.GetChild(i).gameObject);
+                container.GetChild(i).GetComponent<Destructable>().ToDestroy(false);
             }
         }
     }

@@ -146,6 +146,7 @@ public class GameTests
         enemy.HitUnit(90);
         Play.Frames(1);
         Assert.True(enemy == null);
+        Assert.Null(GameObject.FindGameObjectWithTag("EnemyCanvas").GetComponentInChildren<UnityEngine.UI.Slider>());
     }
 
     [Fact]
