@@ -87,13 +87,14 @@ static void RunFrames(int count)
     }
 }
 
-// What a button or a field would call: a public method of a component of the named object, or of the object itself.
+// What a button would call: a public method of a component of the named object, or of the object
+// itself. As a button's target, the object may be inactive, as a hidden panel is.
 static string Tap(string name, string method, string arg)
 {
-    GameObject target = GameObject.Find(name);
-    if (target == null) return $"no active object {name}\n";
+    GameObject target = GameObject.Find(name) ?? Host.Objects.FirstOrDefault(g => g.name == name);
+    if (target == null) return $"no object {name}\n";
     int argCount = arg == null ? 0 : 1;
-    foreach (object owner in target.GetComponentsInChildren<Component>().Where(c => c.gameObject == target).Cast<object>().Append(target))
+    foreach (object owner in target.GetComponentsInChildren<Component>(true).Where(c => c.gameObject == target).Cast<object>().Append(target))
     {
         var mi = owner.GetType().GetMethods().FirstOrDefault(m => m.Name == method && m.GetParameters().Length == argCount);
         if (mi == null) continue;

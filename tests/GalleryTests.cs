@@ -46,23 +46,26 @@ public class GalleryTests
     }
 
     [Fact]
-    public void PanelSlidesInAndBodyPreviewsTakeTheEquippedWeapon()
+    public void EquippingInAnOpenPanelRefreshesItAndTheBodyPreviews()
     {
-        Play.Load("BodyConfigScene", ("level", 9), ("playerWeapon", 2));
+        Play.Load("BodyConfigScene", ("level", 9));
         Play.Frames(10);
-        PanelScript bodies = Play.Find("Gallery").GetComponent<GalleryController>()._statistics;
-        Assert.False(Play.Find("BodiesButton") == null);
-        PanelScript panel = Resources<PanelScript>("BodyPanel");
-        panel.MovePanel();
+        PanelScript statistics = Play.Find<GalleryController>("Gallery")._statistics;
+        Hidden<PanelScript>("WeaponPanel").MovePanel();
         Play.Frames(120);
-        Assert.False(bodies.gameObject.activeSelf);
-        Assert.Equal(-200, panel.transform.localPosition.y, 1);
+        Assert.False(statistics.gameObject.activeSelf);
+        Assert.Equal(-200, Play.Find("WeaponPanel").transform.localPosition.y, 1);
+        Item("Weapon2").ChangeWeapon(2);
+        Assert.Equal("Get", Item("Weapon0")._ButtonText.text);
+        Assert.Equal("Current", Item("Weapon2")._ButtonText.text);
+        Hidden<PanelScript>("BodyPanel").MovePanel();
+        Play.Frames(120);
         Transform body1 = Play.Find("Body1").transform;
         Assert.Equal(25, body1.localScale.x);
         Assert.Equal("weapon2", body1.GetChild(body1.childCount - 1).GetComponent<SpriteRenderer>().sprite.name);
     }
 
-    static T Resources<T>(string name) =>
+    static T Hidden<T>(string name) =>
         Host.Objects.Single(g => g.name == name).GetComponent<T>();
 }
 

@@ -78,8 +78,10 @@ namespace UnityEngine
 
         public T GetComponent<T>() => components.OfType<T>().FirstOrDefault();
         public T GetComponentInChildren<T>(bool includeInactive = false) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
-        public T[] GetComponentsInChildren<T>(bool includeInactive = false) =>
-            Host.Subtree(this).Where(g => includeInactive || g.activeInHierarchy).SelectMany(g => g.components.OfType<T>()).ToArray();
+        // The object itself is always searched; below it, inactive children only when asked.
+        public T[] GetComponentsInChildren<T>(bool includeInactive = false) => Searched(includeInactive).SelectMany(g => g.components.OfType<T>()).ToArray();
+        IEnumerable<GameObject> Searched(bool includeInactive) =>
+            new[] { this }.Concat(transform.children.ToList().Where(c => includeInactive || c.gameObject.activeSelf).SelectMany(c => c.gameObject.Searched(includeInactive)));
         public T GetComponentInParent<T>()
         {
             for (Transform t = transform; t is not null; t = t.parent)
