@@ -102,6 +102,7 @@ static string Tap(string name, string method, string arg)
         try
         {
             mi.Invoke(owner, values);
+            RunFrames(1);
         }
         catch (System.Reflection.TargetInvocationException e)
         {

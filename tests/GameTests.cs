@@ -8,14 +8,14 @@ public class GameTests
 {
     static PlayerController player;
 
-    // The Game scene with no enemies, so that only what a test places acts.
+    // The Game scene with nothing spawned, so that only what a test places acts.
     static void LoadQuietGame(params (string, int)[] prefs)
     {
         Play.Load("Game", prefs);
         var spawner = Play.Find<ObjectsAroundPlayer>("Spawner");
-        spawner.enemyCount = 0;
-        foreach (Transform enemy in Enumerable.Range(0, spawner.enemies.transform.childCount).Select(spawner.enemies.transform.GetChild).ToList())
-            Object.Destroy(enemy.gameObject);
+        spawner.enemyCount = spawner.resourceCount = 0;
+        foreach (Transform spawned in spawner.enemies.GetComponentsInChildren<Transform>().Concat(spawner.resources.GetComponentsInChildren<Transform>()))
+            if (spawned.parent != null) Object.Destroy(spawned.gameObject);
         player = Play.Find<PlayerController>("Player");
         Play.Frames(1);
     }
@@ -156,18 +156,21 @@ public class GameTests
         EnemyController predator = PlaceEnemy(new Vector2(10, 0), AIBehaviour.predator);
         EnemyController collector = PlaceEnemy(new Vector2(-10, 0), AIBehaviour.collector);
         EnemyController wounded = PlaceEnemy(new Vector2(0, 10), AIBehaviour.predator);
+        EnemyController wanderer = PlaceEnemy(new Vector2(0, -10), AIBehaviour.common);
         ResourceController resource = PlaceResource(0, new Vector2(-10, -5), 30);
-        predator._enemy = collector._enemy = wounded._enemy = player.transform;
-        collector._resource = resource.transform;
+        predator._enemy = collector._enemy = wounded._enemy = wanderer._enemy = player.transform;
+        collector._resource = wanderer._resource = resource.transform;
         wounded._hp = 10;
-        predator._toChange = collector._toChange = wounded._toChange = true;
+        predator._toChange = collector._toChange = wounded._toChange = wanderer._toChange = true;
         Play.Frames(1);
         Assert.Equal(-1, predator.GetComponent<EnemyMovement>()._direction.x, 1);
         Assert.True(predator._isInRush);
         Assert.Equal(-1, collector.GetComponent<EnemyMovement>()._direction.y, 1);
         Assert.False(collector._isInRush);
         Assert.True(wounded._isInRush);
-        Assert.NotEqual(-1, wounded.GetComponent<EnemyMovement>()._direction.y, 1);
+        Assert.NotEqual(new Vector2(0, -1), wounded.GetComponent<EnemyMovement>()._direction);
+        Assert.False(wanderer._isInRush);
+        Assert.NotEqual(new Vector2(0, 1), wanderer.GetComponent<EnemyMovement>()._direction);
     }
 
     [Fact]

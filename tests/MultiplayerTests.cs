@@ -101,7 +101,7 @@ public class MultiplayerTests : IDisposable
         MultiObjectController.instance.Hit(40, rivalObject);
         Assert.Equal(60, rival.Seen(rival.unit.id).hp);
 
-        GameUnitInfo crystal = client.gameInfo.Values.First(u => u.type == 0 && u.body == 0);
+        GameUnitInfo crystal = client.gameInfo.Values.First(u => u.type == 0 && u.body == 0 && u.posX < 0);
         int corruption = crystal.hp;
         Transform player = client.myInfo[0].gameObject.transform;
         player.GetComponent<Rigidbody2D>().velocity = Vector2.zero;

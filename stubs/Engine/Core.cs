@@ -12,7 +12,7 @@ namespace UnityEngine
     {
         static int lastId;
         internal static int NextId() => ++lastId;
-        internal int id = ++lastId;
+        internal int id = NextId();
         internal bool destroyed;
         string objectName;
         public virtual string name { get => objectName; set => objectName = value; }
@@ -111,7 +111,7 @@ namespace UnityEngine
         internal Component Copy()
         {
             var c = (Component)MemberwiseClone();
-            c.id = Host.NewId();
+            c.id = NextId();
             return c;
         }
     }
@@ -251,10 +251,9 @@ namespace UnityEngine
         internal static readonly List<Invocation> invokes = new List<Invocation>();
         internal static readonly List<Coroutine> coroutines = new List<Coroutine>();
         internal static bool building;
-        internal static int NewId() => Object.NextId();
         static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
         static float fixedTime;
-        public static int frameCount { get; private set; }
+        static int frameCount;
 
         /// <summary>All live objects, scene and prefab holders alike, in the order they were made.</summary>
         public static IReadOnlyList<GameObject> Objects => objects;
@@ -311,7 +310,7 @@ namespace UnityEngine
         }
 
         /// <summary>Sends a message with its argument to every script on the object, as the engine does.</summary>
-        public static void Send(GameObject target, string message, object arg)
+        internal static void Send(GameObject target, string message, object arg)
         {
             foreach (var m in target.components.OfType<MonoBehaviour>().ToList())
                 if (!m.destroyed) Call(m, message, arg);
@@ -417,11 +416,11 @@ namespace UnityEngine
             toDestroy.Clear();
         }
 
-        /// <summary>Instantiate: copies the hierarchy and its components, points references inside
-        /// it at the copies, and wakes the copy at once.</summary>
+        /// <summary>Instantiate (of a GameObject, all the game makes): copies the hierarchy and its
+        /// components, points references inside it at the copies, and wakes the copy at once.</summary>
         internal static T Clone<T>(T original, Transform parent, Vector3? position, Quaternion? rotation) where T : Object
         {
-            GameObject source = original as GameObject ?? (original as Component).gameObject;
+            GameObject source = original as GameObject;
             var map = new Dictionary<Object, Object>(ReferenceEqualityComparer.Instance);
             GameObject copy = CopyTree(source, map);
             copy.name = source.name + "(Clone)";
@@ -435,7 +434,7 @@ namespace UnityEngine
             if (copy.activeInHierarchy && !building)
                 foreach (var g in Subtree(copy).Where(g => g.activeInHierarchy).ToList())
                     foreach (var m in g.components.OfType<MonoBehaviour>().ToList()) Wake(m);
-            return original is GameObject ? copy as T : map[original] as T;
+            return copy as T;
         }
 
         static GameObject CopyTree(GameObject source, Dictionary<Object, Object> map)

@@ -36,7 +36,7 @@ namespace UnityEngine
         public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
     }
 
-    public enum KeyCode { None, Escape, Space, Return }
+    public enum KeyCode { None, Escape }
 
     public static class Input
     {
@@ -71,7 +71,6 @@ namespace UnityEngine
         }
 
         public static int GetInt(string key, int defaultValue = 0) => Values.TryGetValue(key, out var v) && v is int i ? i : defaultValue;
-        public static float GetFloat(string key, float defaultValue = 0) => Values.TryGetValue(key, out var v) && v is float f ? f : defaultValue;
         public static string GetString(string key, string defaultValue = "") => Values.TryGetValue(key, out var v) && v is string s ? s : defaultValue;
         public static void SetInt(string key, int value) => Values[key] = value;
         public static void SetFloat(string key, float value) => Values[key] = value;
@@ -117,7 +116,6 @@ namespace UnityEngine
         internal string scene;
         public float progress { get; internal set; }
         public bool allowSceneActivation = true;
-        public bool isDone => progress >= 1;
     }
 
     public class ScriptableObject : Object { }
@@ -137,8 +135,7 @@ namespace UnityEngine
 
     public class AudioSource : Behaviour
     {
-        public int timesPlayed;
-        public void Play() => timesPlayed++;
+        public void Play() { }
     }
 
     public static class AudioListener
