@@ -101,8 +101,9 @@ static string Tap(string name, string method, string arg)
         object[] values = arg == null ? null : new[] { Convert.ChangeType(arg, mi.GetParameters()[0].ParameterType, CultureInfo.InvariantCulture) };
         try
         {
+            // The press is seen a frame later; a scene it loads starts in the frame after that.
             mi.Invoke(owner, values);
-            RunFrames(1);
+            RunFrames(2);
         }
         catch (System.Reflection.TargetInvocationException e)
         {
