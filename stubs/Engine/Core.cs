@@ -80,7 +80,7 @@ namespace UnityEngine
         public T GetComponentInChildren<T>(bool includeInactive = false) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
         // The object itself is always searched; below it, inactive children only when asked.
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => Searched(includeInactive).SelectMany(g => g.components.OfType<T>()).ToArray();
-        IEnumerable<GameObject> Searched(bool includeInactive) =>
+        internal IEnumerable<GameObject> Searched(bool includeInactive) =>
             new[] { this }.Concat(transform.children.ToList().Where(c => includeInactive || c.gameObject.activeSelf).SelectMany(c => c.gameObject.Searched(includeInactive)));
         public T GetComponentInParent<T>()
         {
@@ -359,13 +359,10 @@ namespace UnityEngine
             c.wakeAt = c.routine.Current is WaitForSeconds w ? Time.time + w.seconds : 0;
         }
 
-        internal static IEnumerable<GameObject> Subtree(GameObject g) =>
-            new[] { g }.Concat(g.transform.children.ToList().SelectMany(t => Subtree(t.gameObject)));
-
         internal static void ActiveChanged(GameObject g, bool nowActive)
         {
             if (building) return;
-            foreach (var o in Subtree(g).Where(o => o.activeSelf).ToList())
+            foreach (var o in g.Searched(false).ToList())
                 foreach (var m in o.components.OfType<MonoBehaviour>().ToList())
                 {
                     if (nowActive && !m.awoken) Wake(m);
@@ -390,7 +387,7 @@ namespace UnityEngine
             if (obj is GameObject g)
             {
                 if (g.activeInHierarchy) g.SetActive(false);
-                foreach (var o in Subtree(g).ToList())
+                foreach (var o in g.Searched(true).ToList())
                 {
                     o.destroyed = true;
                     objects.Remove(o);
@@ -432,7 +429,7 @@ namespace UnityEngine
                     foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                         if (f.GetValue(c) is Object o && map.TryGetValue(o, out var mapped)) f.SetValue(c, mapped);
             if (copy.activeInHierarchy && !building)
-                foreach (var g in Subtree(copy).Where(g => g.activeInHierarchy).ToList())
+                foreach (var g in copy.Searched(false).ToList())
                     foreach (var m in g.components.OfType<MonoBehaviour>().ToList()) Wake(m);
             return copy as T;
         }
