@@ -89,8 +89,12 @@ public class MultiplayerTests : IDisposable
         rival.unit.posX = 8;
         rival.Report();
         Assert.True(Until(() => rivalObject.transform.position.x > 5.5f));
-        UnityEngine.Object.FindObjectOfType<SensitiveJoystick>().OnDrag(new PointerEventData { position = new Vector2(0, 50) });
-        Assert.True(Until(() => rival.Seen(2).posY > 1));
+        var stick = UnityEngine.Object.FindObjectOfType<SensitiveJoystick>();
+        stick.OnDrag(new PointerEventData { position = new Vector2(0, 50) });
+        Assert.True(Until(() => rival.Seen(2).posY > 3, 200));
+        stick.OnDrag(new PointerEventData { position = new Vector2(0, -50) });
+        Assert.True(Until(() => rival.Seen(2).posY < 1, 200));
+        Assert.True(Until(() => !client.gameInfo.ContainsKey(rival.unit.id), 3000));
     }
 
     [Fact]
@@ -110,6 +114,7 @@ public class MultiplayerTests : IDisposable
 
         MultiObjectController.instance.Hit(100, rivalObject);
         Assert.False(rivalObject.activeSelf);
+        rival.Report();
         Assert.True(Until(() => !client.gameInfo.ContainsKey(rival.unit.id)));
         Assert.True(rivalObject == null);
     }
@@ -129,6 +134,7 @@ public class MultiplayerTests : IDisposable
     {
         Join();
         rival.Send(MsgType.HIT, new List<GameUnitInfo> { new GameUnitInfo { id = 2, name = "Alice", type = 1, hp = 0, eventCount = 1000 } });
+        rival.Report();
         Assert.True(Until(() => Play.Scene == "Collector"));
     }
 }

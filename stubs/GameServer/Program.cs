@@ -1,9 +1,10 @@
 // Stand-in for the multiplayer game server: speaks the game's ServerTest protocol over UDP on this
 // machine's loopback address. Usage: GameServer [port] (32123 if left out).
 // It answers CONNECTION with the client's id and the endpoint to use, keeps every client's unit (from
-// its first report alive) and
-// a few resources it places, keeps each unit's newest info by eventCount, answers each MESSAGE with
-// all units, and forgets a unit at hp 0 once it has sent it.
+// its first report alive) and a few resources it places, keeps each unit's newest info by eventCount,
+// and answers each MESSAGE with all units; a client's own unit goes back to it only when another's HIT
+// made it newer than the client's last report. A unit at hp 0 is forgotten once its own client has been
+// sent it, a resource once it has been sent; a client silent for 3 seconds is forgotten with its unit.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -18,6 +19,10 @@ public class GameServer
     readonly Dictionary<IPEndPoint, int> clients = new Dictionary<IPEndPoint, int>();
     readonly Dictionary<int, GameUnitInfo> units = new Dictionary<int, GameUnitInfo>();
     readonly HashSet<int> joined = new HashSet<int>();
+    readonly Dictionary<int, int> reported = new Dictionary<int, int>();
+    readonly Dictionary<IPEndPoint, DateTime> heard = new Dictionary<IPEndPoint, DateTime>();
+    static readonly TimeSpan Silence = TimeSpan.FromSeconds(3);
+    int lastId;
 
     public int Port => ((IPEndPoint)socket.Client.LocalEndPoint).Port;
 
@@ -66,16 +71,24 @@ public class GameServer
 
     void Handle(GameMessage message, IPEndPoint from)
     {
+        heard[from] = DateTime.UtcNow;
+        foreach (IPEndPoint silent in heard.Where(h => heard[from] - h.Value > Silence).Select(h => h.Key).ToList())
+        {
+            heard.Remove(silent);
+            if (clients.Remove(silent, out int gone)) units.Remove(gone);
+        }
         if (message.Type == MsgType.CONNECTION)
         {
-            if (!clients.TryGetValue(from, out int id)) id = clients[from] = clients.Count + 1;
+            if (!clients.TryGetValue(from, out int id)) id = clients[from] = ++lastId;
             Reply(MsgType.CONNECTION, from, new ConnectionInfo(id, Port, IPAddress.Loopback));
             return;
         }
         foreach (GameUnitInfo unit in message.unitInfo)
         {
+            bool own = clients.TryGetValue(from, out int id) && unit.id == id;
+            if (own) reported[id] = unit.eventCount;
             // A client's unit joins with its first report alive; until then its client has not read its hp.
-            bool joins = clients.TryGetValue(from, out int id) && unit.id == id && unit.hp > 0 && joined.Add(id);
+            bool joins = own && unit.hp > 0 && joined.Add(id);
             if (joins || units.TryGetValue(unit.id, out GameUnitInfo known) && unit.eventCount >= known.eventCount)
                 units[unit.id] = unit;
         }
@@ -84,9 +97,10 @@ public class GameServer
 
     void Reply(MsgType type, IPEndPoint to, ConnectionInfo connection)
     {
-        var all = units.Values.ToList();
-        byte[] data = new GameMessage(type, all, connection).GetBytes();
+        clients.TryGetValue(to, out int id);
+        var sent = units.Values.Where(u => u.id != id || u.eventCount > reported[id]).ToList();
+        byte[] data = new GameMessage(type, sent, connection).GetBytes();
         socket.Send(data, data.Length, to);
-        foreach (GameUnitInfo dead in all.Where(u => u.hp <= 0)) units.Remove(dead.id);
+        foreach (GameUnitInfo dead in sent.Where(u => u.hp <= 0 && (u.id == id || !clients.ContainsValue(u.id)))) units.Remove(dead.id);
     }
 }
