@@ -230,7 +230,7 @@ public static class Scenes
 
         GameObject enemy = Unit("Enemy", prefabs, "Enemy", weapon, true);
         Add<EnemyController>(enemy, e => { e._hpBarPrefab = hpBar; e._effectPrefab = effect; e._dataScript = Data; });
-        Add<EnemyMovement>(enemy, m => { m._movementSpeed = 8; m._movementAngle = 0.05f; });
+        Add<EnemyMovement>(enemy, m => { m._movementSpeed = 8; m._movementAngle = 30; });
         GameObject range = enemy.transform.GetChild(0).gameObject;
         Add<CircleCollider2D>(range, c => { c.radius = 6; c.isTrigger = true; });
         Add<EnemyRangeController>(range);
@@ -278,7 +278,7 @@ public static class Scenes
             p._effectPrefab = effect;
             p._dataScript = Data;
         });
-        Add<PlayerMovement>(player, m => { m._movementSpeed = 10; m._movementAngle = 0.05f; m._joystick = stick; });
+        Add<PlayerMovement>(player, m => { m._movementSpeed = 10; m._movementAngle = 30; m._joystick = stick; });
         Add<GameWarnings>(player, w => w.mainText = warning);
         GameObject spawner = player.transform.GetChild(0).gameObject;
         spawner.name = "Spawner";

@@ -52,7 +52,7 @@ public class ConnectionInfo
                 src = BitConverter.GetBytes(id);
                 mem.Write(src, 0, src.Length);
 
-                data = mem.GetBuffer();
+                data = mem.ToArray();
             }
             return data;
         }

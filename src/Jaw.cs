@@ -40,8 +40,8 @@ public class Jaw : Weapon
 
     private void OnCollisionStay2D(Collision2D coll)
     {
-        // While rushing, enter collisions skip digging, so a rushing digger keeps collecting
-        // through contact.
+        // A rushing unit doesn't dig (enter collisions skip it), so rushing while latched lets go:
+        // Dig toggles the latch off.
         if(_unitCtrl._isDigging && coll.collider.tag == "Resource" && _unitCtrl._isInRush)
         {
             Dig();
@@ -90,7 +90,7 @@ public class Jaw : Weapon
                     if(transform.parent.GetComponent<GameWarnings>())
                     {
                         transform.parent.GetComponent<GameWarnings>()
-                        .StartCoroutine("ShowWarning", "You need to evolve your jaw first!");
+                        .CreateWarning("You need to evolve your jaw first!");
                     }
                     // A non-positive result means the jaw was too weak. It is negated into damage
                     // against this jaw's own unit, and Dig then releases the resource because the

@@ -74,8 +74,6 @@ public class MultiObjectController : ObjectsAroundPlayer
 
     private void FixedUpdate()
     {
-        MoveEnemies();
-        ClientLoop();
     }
 
     private void ClientLoop()
@@ -192,7 +190,7 @@ public class MultiObjectController : ObjectsAroundPlayer
 
             client.myWriter.Write(info.ToString() + " --- UPDATE" + Environment.NewLine);
             // Each call closes only 1% of the gap, e.g. x at 0 with a target of 10 becomes 0.1;
-            // this runs from both Update and FixedUpdate.
+            // this runs once a frame.
             Vector2 newPosition = Vector2.Lerp(info.gameObject.transform.position, new Vector2(info.posX, info.posY), 0.01f);
             info.gameObject.transform.position = newPosition;
             info.gameObject.transform.rotation = Quaternion.Euler(0, 0, info.rotation);

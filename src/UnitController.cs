@@ -168,7 +168,7 @@ public abstract class UnitController : Destructable
             if(_poisoned > 0){
                 _poisoned--;
                 if(GetComponent<GameWarnings>()){
-                    GetComponent<GameWarnings>().StartCoroutine("ShowWarning","Poisoned!");
+                    GetComponent<GameWarnings>().CreateWarning("Poisoned!");
                 }
                 HitUnit(_fullHp / 10);
             }

@@ -68,7 +68,7 @@ public abstract class UnitMovement : MonoBehaviour
         tempAngle /= 180;
 
 
-        float torque = (180 - tempAngle) * maxTorque;
+        float torque = (1 - tempAngle) * maxTorque;
 
         // Within 5 degrees of the target, torque stops and spin is damped by 10% per call to avoid
         // oscillating.

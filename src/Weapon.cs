@@ -42,7 +42,7 @@ public class Weapon : MonoBehaviour
         }
 
         // sound if player is hitting
-        if(transform.parent.GetComponent<PlayerController>() || coll.GetComponent<PlayerController>() || coll.transform.parent.GetComponent<PlayerController>())
+        if(transform.parent.GetComponent<PlayerController>() || coll.GetComponent<PlayerController>() || (coll.transform.parent != null && coll.transform.parent.GetComponent<PlayerController>()))
         {
             coll.GetComponent<AudioSource>().Play();
         }

@@ -43,9 +43,16 @@ public class GameTests
         LoadQuietGame();
         var stick = Object.FindObjectOfType<SensitiveJoystick>();
         stick.OnDrag(new PointerEventData { position = new Vector2(0, 50) });
-        Play.Frames(100);
+        float most = 0;
+        for (int i = 0; i < 100; i++)
+        {
+            Play.Frames(1);
+            most = System.Math.Max(most, player.transform.rotation.eulerAngles.z);
+        }
         Assert.True(player.transform.position.y > 3);
-        Assert.InRange(player.transform.rotation.eulerAngles.z, 80, 100);
+        // The turn slows near the heading, so it settles there without swinging past.
+        Assert.InRange(player.transform.rotation.eulerAngles.z, 85, 92);
+        Assert.True(most < 92);
         stick.OnPointerUp(new PointerEventData());
         Play.Frames(200);
         Assert.True(player.GetComponent<Rigidbody2D>().velocity.magnitude < 0.1f);
@@ -147,6 +154,12 @@ public class GameTests
         Play.Frames(1);
         Assert.True(enemy == null);
         Assert.Null(GameObject.FindGameObjectWithTag("EnemyCanvas").GetComponentInChildren<UnityEngine.UI.Slider>());
+        // An enemy's weapon pushes a unit that stands at the scene's root too.
+        PlaceEnemy(new Vector2(5, 0), AIBehaviour.common);
+        GameObject rootUnit = Object.Instantiate(Play.Find<ObjectsAroundPlayer>("Spawner").enemyPrefab, new Vector2(5, 1.39f), Quaternion.identity);
+        rootUnit.GetComponent<UnitChanger>().ChangeUnit(0, 0, 0, 0);
+        Play.Frames(2);
+        Assert.True(rootUnit.transform.position.y > 1.5f);
     }
 
     [Fact]

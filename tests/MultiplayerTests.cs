@@ -153,6 +153,7 @@ public class ProtocolTests
         Assert.Equal((3, 4567, IPAddress.Loopback), (got.connectionInfo.id, got.connectionInfo.port, got.connectionInfo.address));
         Assert.Equal(Unit(3, 9, 50).ToString(), got.unitInfo.Single().ToString());
         Assert.Null(new GameMessage(new GameMessage(MsgType.HIT, new List<GameUnitInfo>()).GetBytes()).connectionInfo);
+        Assert.Equal(ConnectionInfo.byteSize, new ConnectionInfo(3, 4567, IPAddress.Loopback).GetBytes().Length);
     }
 
     [Fact]
@@ -199,12 +200,39 @@ public class ClientRulesTests : IDisposable
         GameObject other = client.gameInfo[7].gameObject;
         Send(new GameUnitInfo { id = 7, name = "Other", type = 1, hp = 20, eventCount = 3, posX = 10 });
         Assert.Equal(50, client.gameInfo[7].hp);
-        Send(new GameUnitInfo { id = 7, name = "Other", type = 1, hp = 40, eventCount = 6, posX = 10 });
+        Send(new GameUnitInfo { id = 7, name = "Other", type = 1, hp = 40, eventCount = 6, posX = 10, velocityX = 10 });
         Assert.Equal(40, other.GetComponent<EnemyController>()._hp);
+        // A unit's own motion goes on between messages, one step a frame, slowing 4% a step.
+        Play.Frames(10);
+        Assert.InRange(client.gameInfo[7].posX, 11.5f, 11.7f);
         for (int i = 0; i < 151; i++) Send();
         Assert.True(client.gameInfo.ContainsKey(7));
         Send();
         Assert.False(client.gameInfo.ContainsKey(7));
+    }
+
+    [Fact]
+    public void ClientThreadsKeepItUpStoreWhatArrivesAndFreeTheUnitsAfterAFault()
+    {
+        UdpUser.end = false;
+        var user = new UdpUser("Ann");
+        user.Client.Connect((IPEndPoint)server.Client.LocalEndPoint);
+        clientEnd = (IPEndPoint)user.Client.Client.LocalEndPoint;
+        CancellationTokenSource living = user.CreateLowLiveThread();
+        SpinWait.SpinUntil(() => user.dcCount != 25, 3000);
+        Thread.Sleep(50);
+        Assert.False(UdpUser.end);
+        CancellationTokenSource receiving = user.CreateThread();
+        Send();
+        SpinWait.SpinUntil(() => user.Client.Available == 0, 3000);
+        Thread.Sleep(50);
+        // A known unit that is gone from the message and whose object can't be removed.
+        user.gameInfo[9] = new GameUnitInfo { id = 9, hp = 0, gameObject = new GameObject("Plain") };
+        Assert.Throws<NullReferenceException>(user.ReadMessage);
+        Assert.Equal(0, user.threadLocker);
+        receiving.Cancel();
+        living.Cancel();
+        user.Client.Close();
     }
 
     [Fact]

@@ -40,7 +40,7 @@ namespace ServerTest
             connected = false;
         }
         public void ConnectTo(string hostname = "game-server.example", int port = 32123){
-            Client.Connect(UnityEngine.RemoteSettings.GetString("hostname"),UnityEngine.RemoteSettings.GetInt("port"));
+            Client.Connect(UnityEngine.RemoteSettings.GetString("hostname", hostname),UnityEngine.RemoteSettings.GetInt("port", port));
             Send(MsgType.CONNECTION ,myInfo);
         }
 
@@ -74,7 +74,7 @@ namespace ServerTest
             async () =>
             {
 
-                while (true)
+                while (!token.IsCancellationRequested)
                 {
                     try
                     {
@@ -98,7 +98,7 @@ namespace ServerTest
                         }
                         msg = await Receive();
                         UnityEngine.Debug.Log("1");
-                        if (currentMessage.Type != MsgType.CONNECTION)
+                        if (msg.Type != MsgType.CONNECTION)
                         {
                             msgLocker.EnterWriteLock();
                             try
@@ -124,7 +124,7 @@ namespace ServerTest
                     }
                     catch (Exception ex)
                     {
-                        dcCount++;
+                        System.Threading.Interlocked.Increment(ref dcCount);
                     }
                     if (end)
                     {
@@ -171,7 +171,7 @@ namespace ServerTest
             }
             catch (Exception ex)
             {
-                 dcCount++;
+                 System.Threading.Interlocked.Increment(ref dcCount);
             }
 
         }
@@ -194,15 +194,20 @@ namespace ServerTest
                         myInfo[0].eventCount += 20;
                         while (threadLocker > 0) {}
                         System.Threading.Interlocked.Increment(ref threadLocker);
+                        try
+                        {
                             if (gameInfo.ContainsKey(myInfo[0].id))
                             {
                                 gameInfo.Remove(myInfo[0].id);
                             }
                             gameInfo.Add(myInfo[0].id, myInfo[0]);
 
-                        MultiObjectController.instance.UpdateMyInfo(myInfo[0]);
-
-                        System.Threading.Interlocked.Decrement(ref threadLocker);
+                            MultiObjectController.instance.UpdateMyInfo(myInfo[0]);
+                        }
+                        finally
+                        {
+                            System.Threading.Interlocked.Decrement(ref threadLocker);
+                        }
                         connected = true;
                     }
                     if (currentMessage.unitInfo != null)
@@ -220,6 +225,8 @@ namespace ServerTest
                         }
                         while (threadLocker > 0) { }
                         System.Threading.Interlocked.Increment(ref threadLocker);
+                        try
+                        {
                         foreach (Messages.GameUnitInfo unit in gameInfo.Values)
                         {
                             if (unit.id != myInfo[0].id)
@@ -309,7 +316,11 @@ namespace ServerTest
                         {
                             traceinfo += unit.ToString() + "\n";
                         }
-                        System.Threading.Interlocked.Decrement(ref threadLocker);
+                        }
+                        finally
+                        {
+                            System.Threading.Interlocked.Decrement(ref threadLocker);
+                        }
                         WriteLine("Received message: " + traceinfo);
                     }
                     SendLiveMessage();
@@ -329,13 +340,13 @@ namespace ServerTest
               Task.Factory.StartNew(
                  async () =>
                 {
-                    for (; ; )
+                    for (; !token.IsCancellationRequested; )
                     {
                         try
                         {
                             await Task.Delay(29);
                             UnityEngine.Debug.Log("11");
-                            dcCount++;
+                            System.Threading.Interlocked.Increment(ref dcCount);
                         }
                         catch (Exception ex)
                         {
@@ -356,7 +367,7 @@ namespace ServerTest
             if (liveWaiter % 5 == 0)
             {
                 SendLiveMessage();
-                dcCount++;              
+                System.Threading.Interlocked.Increment(ref dcCount);              
             }
             if (liveWaiter > 23)
             {
@@ -380,15 +391,15 @@ namespace ServerTest
             Task.Factory.StartNew(
                  async () =>
                  {
-                     for (; ; )
+                     for (; !token.IsCancellationRequested; )
                      {
                          try
                          {
                              await Task.Delay(599);
                              UnityEngine.Debug.Log("111");
                              SendLiveMessage();
-                             dcCount++;
-                             if (dcCount > 5)
+                             System.Threading.Interlocked.Increment(ref dcCount);
+                             if (dcCount > 150)
                              {
                                  end = true;
                                  dcCount = 0;

@@ -90,9 +90,9 @@ namespace UnityEngine
     public static class RemoteSettings
     {
         static readonly Dictionary<string, string> defaults = new Dictionary<string, string> { ["hostname"] = "127.0.0.1", ["port"] = "32123" };
-        public static string GetString(string key) =>
-            Environment.GetEnvironmentVariable("REMOTE_" + key.ToUpperInvariant()) ?? defaults.GetValueOrDefault(key, "");
-        public static int GetInt(string key) => int.TryParse(GetString(key), out int v) ? v : 0;
+        public static string GetString(string key, string defaultValue = "") =>
+            Environment.GetEnvironmentVariable("REMOTE_" + key.ToUpperInvariant()) ?? defaults.GetValueOrDefault(key, defaultValue);
+        public static int GetInt(string key, int defaultValue = 0) => int.TryParse(GetString(key), out int v) ? v : defaultValue;
     }
 
     public static class JsonUtility
