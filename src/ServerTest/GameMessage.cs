@@ -55,7 +55,7 @@ namespace ServerTest
             writer.Write(connectionInfo != null);
             if (connectionInfo != null)
             {
-                writer.Write(connectionInfo.GetBytes(), 0, ConnectionInfo.byteSize);
+                writer.Write(connectionInfo.GetBytes());
             }
             writer.Write(unitInfo.Count);
             foreach (GameUnitInfo unit in unitInfo)
