@@ -82,7 +82,7 @@ public class GalleryCollector : MonoBehaviour
         int corruption = PlayerPrefs.GetInt("corruption");
 
         corruptionText.text = corruption.ToString();
-        levelBar.value = (float)currentExp / (float)levelCap;
+        levelBar.value = (float)currentExp / levelCap;
         levelText.text = "Level " + currentLevel.ToString();
 
         yield return new WaitForSeconds(0.5f);
@@ -97,7 +97,7 @@ public class GalleryCollector : MonoBehaviour
         int levelCap = (int)((levelBase + levelAdder * currentLevel) * Mathf.Pow(levelMultipler, currentLevel - 1));
         int corruption = PlayerPrefs.GetInt("corruption");
 
-        levelBar.value = (float)currentExp / (float)levelCap;
+        levelBar.value = (float)currentExp / levelCap;
         levelText.text = "Level " + currentLevel.ToString();
         corruptionText.text = corruption.ToString();
 
@@ -125,7 +125,7 @@ public class GalleryCollector : MonoBehaviour
             }
             corruption -= toCollect;
             currentExp += toCollect;
-            levelBar.value = (float)currentExp / (float)levelCap;
+            levelBar.value = (float)currentExp / levelCap;
             corruptionText.text = corruption.ToString();
 
             // Exp strictly above the cap levels up, and the excess goes back to corruption.
@@ -138,7 +138,7 @@ public class GalleryCollector : MonoBehaviour
                 PlayerPrefs.SetInt("corruption", corruption);
                 PlayerPrefs.SetInt("level", currentLevel+1);
                 GetComponent<AudioSource>().Play();
-                levelBar.value = (float)currentExp / (float)levelCap;
+                levelBar.value = (float)currentExp / levelCap;
                 levelText.text = "Level " + currentLevel.ToString();
 
                 LevelUp();

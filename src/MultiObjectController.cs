@@ -275,7 +275,7 @@ public class MultiObjectController : ObjectsAroundPlayer
         resController.CollectCorruption(0, 0);
 
         // Scale is corruption over max, e.g. 30 of 100 gives 0.3.
-        float size = (float)resController._corruption / (float)resController._maxCorruption;
+        float size = (float)resController._corruption / resController._maxCorruption;
         newRes.transform.localScale = new Vector3(size, size, size);
 
         return resController;

@@ -15,7 +15,7 @@ public class PickUp : Destructable {
     void OnTriggerEnter2D(Collider2D coll){
         // A unit's jaw collider is reached through its parent's UnitController.
         if(coll.name == "Jaw"){
-            unitCtrl = (coll.transform.parent).GetComponent<UnitController>();
+            unitCtrl = coll.transform.parent.GetComponent<UnitController>();
         }
         else if(coll.tag == "Enemy" || coll.tag == "Player")
         {
