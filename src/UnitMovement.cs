@@ -26,10 +26,10 @@ public abstract class UnitMovement : MonoBehaviour
             _rigid.AddForce(movement * _movementSpeed * _rigid.mass);
 
             // Near-zero input keeps the last heading, because Atan2 on a tiny vector gives a
-            // meaningless angle. 57.29578 converts radians to degrees.
+            // meaningless angle.
             if (movement.magnitude > 0.01f)
             {
-            _turningAngle = Mathf.Atan2(movement.y, movement.x) * 57.29578f;
+            _turningAngle = Mathf.Atan2(movement.y, movement.x) * Mathf.Rad2Deg;
             Rotate();
             }
         }

@@ -84,6 +84,7 @@ namespace UnityEngine
 
     public static class Mathf
     {
+        public const float Rad2Deg = 57.29578f;
         public static float Atan2(float y, float x) => (float)Math.Atan2(y, x);
         public static float Abs(float f) => Math.Abs(f);
         public static float Sign(float f) => f >= 0 ? 1 : -1;

@@ -38,7 +38,7 @@ namespace UnityEngine
         internal void Step(float dt)
         {
             velocity = (velocity + force / mass * dt) * (1 / (1 + drag * dt));
-            angularVelocity = (angularVelocity + torque / mass * dt * 57.29578f) * (1 / (1 + angularDrag * dt));
+            angularVelocity = (angularVelocity + torque / mass * dt * Mathf.Rad2Deg) * (1 / (1 + angularDrag * dt));
             force = Vector2.zero;
             torque = 0;
             transform.position = (Vector2)transform.position + velocity * dt;
