@@ -108,25 +108,25 @@ public class BodyStatisticsPanel : MonoBehaviour
     public void UpgradeBody(int part)
     {
         int body = PlayerPrefs.GetInt("playerBody");
-        int Points = PlayerPrefs.GetInt("stat");
+        int points = PlayerPrefs.GetInt("stat");
         //1) check stat count
-        string part_Name;
+        string partName;
         if (part == 0)
-            part_Name = "body" + body.ToString() + "Health";
+            partName = "body" + body.ToString() + "Health";
         else if (part == 1)
-            part_Name = "body" + body.ToString() + "Damage";
+            partName = "body" + body.ToString() + "Damage";
         else
-            part_Name = "body" + body.ToString() + "Movement";
+            partName = "body" + body.ToString() + "Movement";
 
-        int Stat = PlayerPrefs.GetInt(part_Name);
+        int stat = PlayerPrefs.GetInt(partName);
 
         // Without a point or below the cap nothing is saved, but the bars below still refresh.
-        if (Points >= 1 && Stat < 4)
+        if (points >= 1 && stat < 4)
         {
             //2) one stat point less
-            PlayerPrefs.SetInt("stat", Points - 1);
+            PlayerPrefs.SetInt("stat", points - 1);
             //3)plus one more point of stat
-            PlayerPrefs.SetInt(part_Name, Stat + 1);
+            PlayerPrefs.SetInt(partName, stat + 1);
             PlayerPrefs.Save();
             // Resizes the hp and energy bars for the new level.
             GalleryCtrl.UpdatePlayerStatistics();

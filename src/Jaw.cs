@@ -103,11 +103,11 @@ public class Jaw : Weapon
             if(_rCtrl != null && _rCtrl._toDestroy)
             {
                 // Keep the resource reference before ChangeJoint swaps _resource back to the unit.
-                GameObject _tmp = _resource;
+                GameObject _latchedResource = _resource;
                 ChangeJoint();
                 if(SceneManager.GetActiveScene().name != "Multiplayer")
                 {
-                    _tmp.GetComponent<ResourceController>().ToDestroy(true);
+                    _latchedResource.GetComponent<ResourceController>().ToDestroy(true);
                 }
             }
         }

@@ -231,9 +231,9 @@ namespace ServerTest
                         {
                             if (unit.id != myInfo[0].id)
                             {
-                                Messages.GameUnitInfo toDestroy;
-                                newList.TryGetValue(unit.id,out toDestroy);
-                                if (toDestroy == null)
+                                Messages.GameUnitInfo received;
+                                newList.TryGetValue(unit.id,out received);
+                                if (received == null)
                                 {
                                     
                                     if (unit.dcCount > 150 || unit.hp <= 0)
