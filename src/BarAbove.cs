@@ -7,8 +7,7 @@ public class BarAbove : MonoBehaviour {
 	void Update () {
         if(_myUnit != null){
             // Keeps the bar 2 units above its unit at z -90 so it draws in front.
-            Vector3 toDestroy = new Vector3(_myUnit.position.x, _myUnit.position.y+2, -90);
-            transform.position = toDestroy;
+            transform.position = new Vector3(_myUnit.position.x, _myUnit.position.y+2, -90);
         }
 	}
 }

@@ -32,9 +32,7 @@ public class ConnectionInfo
         {
             get
             {
-                int size = sizeof(int) * 2;
-                size += sizeof(int);
-                return size;
+                return sizeof(int) * 3;
             }
         }
 

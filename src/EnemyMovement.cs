@@ -24,12 +24,8 @@ public class EnemyMovement : UnitMovement
 
     public void MultiplayerMove()
     {
-        Vector2 _startPos, _endPos;
-        _startPos = transform.position;
         // Here _direction is treated as a target position. Each call moves 1% of the remaining
         // distance.
-        _endPos = _direction;
-        Vector2 _newpos = Vector2.Lerp(_startPos, _endPos, 0.01f);
-        transform.position = _newpos;
+        transform.position = Vector2.Lerp(transform.position, _direction, 0.01f);
     }
 }

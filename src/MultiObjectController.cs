@@ -256,8 +256,7 @@ public class MultiObjectController : ObjectsAroundPlayer
         enemyController._hp = hp;
         enemyController.HitUnit(0);
         enemyController.DeleteRigidInChilds();
-        string nickname = name;
-        enemyController.ChangeNickmane(nickname);
+        enemyController.ChangeNickmane(name);
 
         return enemyController;
     }

@@ -38,9 +38,6 @@ public abstract class UnitMovement : MonoBehaviour
     protected void Rotate()
     {
         float currentAngle = (_rigid.rotation - _turningAngle) % 360;
-        
-        float torque = _movementAngle;
-
 
         // C# % keeps the sign, so the angle is shifted into the range 0 to 360 before choosing a
         // turn direction.
@@ -49,26 +46,21 @@ public abstract class UnitMovement : MonoBehaviour
             currentAngle += 360;
         }
         
-        float fullLeft = InterpolateTorque(currentAngle, torque);
+        float torque = InterpolateTorque(currentAngle, _movementAngle);
 
         if(currentAngle > 180){
-            _rigid.AddTorque(fullLeft * _rigid.mass);
+            _rigid.AddTorque(torque * _rigid.mass);
         } else {
-            _rigid.AddTorque(-fullLeft * _rigid.mass);
+            _rigid.AddTorque(-torque * _rigid.mass);
         }
     }
 
     private float InterpolateTorque(float angle, float maxTorque)
     {
-        float tempAngle = angle;
+        // 1 on the heading, 0 facing away from it.
+        float alignment = Mathf.Abs(angle - 180) / 180;
 
-        tempAngle -= 180;
-
-        tempAngle = Mathf.Abs(tempAngle);
-        tempAngle /= 180;
-
-
-        float torque = (1 - tempAngle) * maxTorque;
+        float torque = (1 - alignment) * maxTorque;
 
         // Within 5 degrees of the target, torque stops and spin is damped by 10% per call to avoid
         // oscillating.

@@ -47,9 +47,7 @@ public class Weapon : MonoBehaviour
             coll.GetComponent<AudioSource>().Play();
         }
 
-        Vector2 hit;
-
-        hit = (coll.transform.position - transform.position).normalized;
+        Vector2 hit = (coll.transform.position - transform.position).normalized;
 
         // forces
         rigidHit.AddForce(hit * jawPull * rigidHit.mass, ForceMode2D.Impulse);
